@@ -1,0 +1,38 @@
+using UnityEngine;
+using System.IO;
+
+namespace Cyvavik.Game.CubeDino
+{
+    public static class JSONController
+    {
+        public static void Save(object item, string name)
+        {
+            Directory.CreateDirectory(Application.dataPath);
+            File.WriteAllText(Application.dataPath + "/" + name + ".json", ToJson(item));
+        }
+        public static void Load<T>(ref T item, string name)
+        {
+            try
+            {
+                object t = item;
+                string s = File.ReadAllText(Application.dataPath + "/" + name + ".json");
+                FromJson(ref t, s);
+                item = (T)t;
+            }
+            catch
+            {
+                Save(item, name);
+            }
+        }
+        public static string ToJson(object item)
+        {
+            return JsonUtility.ToJson(item);
+        }
+        public static void FromJson<T>(ref T item, string json)
+        {
+            object t = item;
+            JsonUtility.FromJsonOverwrite(json, t);
+            item = (T)t;
+        }
+    }
+}
