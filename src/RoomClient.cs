@@ -1,6 +1,5 @@
 using Cyvavik.Game.CubeDino;
 using Mirror;
-using Mirror.RemoteCalls;
 using UnityEngine;
 using Zenject;
 

@@ -27,9 +27,9 @@ public class RoundClient : NetworkBehaviour
     { 
         get
         {
-            if (!_round && Network_roundIdentity)
+            if (!_round && _roundIdentity)
             {
-                _round = Network_roundIdentity.GetComponent<Round>();
+                _round = _roundIdentity.GetComponent<Round>();
             }
 
             return _round;
@@ -40,7 +40,7 @@ public class RoundClient : NetworkBehaviour
 
             if (NetworkServer.active)
             {
-                Network_roundIdentity = value.GetComponent<NetworkIdentity>();
+                _roundIdentity = value.GetComponent<NetworkIdentity>();
             }
         }
     } 
@@ -57,7 +57,7 @@ public class RoundClient : NetworkBehaviour
     {
         if (NetworkServer.active)
         {
-            Network_roundIdentity = Round.GetComponent<NetworkIdentity>();
+            _roundIdentity = Round.GetComponent<NetworkIdentity>();
             Round.OnServerStartRound.AddListener(SrvStartRound);
             Round.OnServerSpawnPlayer.AddListener(SrvAddPlayer);
         }

@@ -3,7 +3,6 @@ using UnityEngine;
 using Zenject;
 using UnityEngine.SceneManagement;
 using Scene = UnityEngine.SceneManagement.Scene;
-using TMPro;
 
 namespace Cyvavik.Game.CubeDino
 {

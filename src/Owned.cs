@@ -1,0 +1,6 @@
+using Mirror;
+
+public class Owned : NetworkBehaviour
+{
+    public bool IsOwned => isOwned;
+}
