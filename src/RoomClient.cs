@@ -35,7 +35,7 @@ public class RoomClient : NetworkBehaviour
 
     public void LeaveRoom()
     {
-        CmdLeaveRoom();
+        CmdLeaveRoom(NetworkClient.connection as NetworkConnectionToClient);
     }
     
     [Command(requiresAuthority = false)]
