@@ -126,7 +126,7 @@ public class RoundClient : NetworkBehaviour
     [TargetRpc]
     void RpcSetPlayerGhost(NetworkConnection networkConnection, NetworkIdentity networkIdentity, bool isGhost)
     {
-
+        OnPlayerGhost.Invoke(networkIdentity.GetComponent<Player>(), isGhost);
     }
     
     [TargetRpc]
@@ -147,6 +147,7 @@ public class RoundClient : NetworkBehaviour
     [TargetRpc]
     void RpcAddPlayer(NetworkConnection networkConnection, NetworkIdentity networkIdentity)
     {
+        if (networkIdentity.isOwned) _player = networkIdentity.GetComponent<Player>();
         OnClientSpawnPlayer.Invoke(networkIdentity.GetComponent<Player>());
     }
 
