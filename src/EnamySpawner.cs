@@ -17,7 +17,7 @@ public class EnamySpawner : NetworkBehaviour
             Enamy enamy = Instantiate(EnamyVariant[Random.Range(0, EnamyVariant.Count)], transform);
             enamy.transform.parent = null;
             // The x and z offsets lie in [0, RangeSpawn].
-            enamy.transform.position += new Vector3(Random.Range(0, RangeSpawn), transform.position.y, Random.Range(0, RangeSpawn));
+            enamy.transform.position += new Vector3(Random.Range(0, RangeSpawn), 0, Random.Range(0, RangeSpawn));
             NetworkServer.Spawn(enamy.gameObject);
         }
     }
