@@ -35,7 +35,7 @@ public class MovementConnect : NetworkBehaviour
             return;
         }
 
-        // Raw axes give unsmoothed -1, 0 or 1; vertical input goes in y, with z always zero.
-        Movement.Move(new Vector3(Input.GetAxisRaw("Horizontal"),Input.GetAxisRaw("Vertical"), 0));
+        // Raw axes give unsmoothed -1, 0 or 1; vertical input goes in z, with y always zero.
+        Movement.Move(new Vector3(Input.GetAxisRaw("Horizontal"), 0, Input.GetAxisRaw("Vertical")));
     }
 }
