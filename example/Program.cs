@@ -158,8 +158,8 @@ public static class Program
                 Console.WriteLine("room: " + room.GetComponent<RoomClient>().Room.Code);
                 break;
             case "leave": room.GetComponent<RoomClient>().LeaveRoom(); break;
-            case "ready": roundClient.SetPlayerReady(true); break;
-            case "notready": roundClient.SetPlayerReady(false); break;
+            case "ready":
+            case "notready": room.GetComponent<PlayerPanelsGenerator>().PlayerPanels[0].SetReady(words[0] == "ready"); break;
             case "ghost": roundClient.SetPlayerGhost(!player.IsGhost); break;
             case "start": roundClient.StartRound(); break;
             case "wait": Wait(float.Parse(words[1])); break;
@@ -183,7 +183,7 @@ public static class Program
         }
 
         PlayerLoop.Frame(FrameTime);
-        if (CurrentRoom != room)
+        if (!ReferenceEquals(CurrentRoom, room))
             Console.WriteLine(CurrentRoom ? "you are in room " + CurrentRoom.Code : "you are in the lobby");
     }
 

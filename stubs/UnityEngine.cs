@@ -1,6 +1,5 @@
-// Stand-in for the Unity engine: the members the game's scripts call, in the engine's shapes, and
-// the player loop and scene registry that the host (example/, tests/) drives. No renderer, no
-// physics engine, no path finding: positions are plain values.
+// Stand-in for the Unity engine: the members the scripts call, in the engine's shapes, and the
+// player loop and scene registry that the host drives. No renderer, physics engine or path finding.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -112,13 +111,12 @@ namespace UnityEngine
         public Vector3 eulerAngles { get; set; }
         public Transform parent { get; set; }
 
-        public Vector3 forward => new Vector3(MathF.Cos(Radians(eulerAngles.x)) * MathF.Sin(Radians(eulerAngles.y)),
-            -MathF.Sin(Radians(eulerAngles.x)), MathF.Cos(Radians(eulerAngles.x)) * MathF.Cos(Radians(eulerAngles.y)));
-        public Vector3 right => new Vector3(MathF.Cos(Radians(eulerAngles.y)), 0, -MathF.Sin(Radians(eulerAngles.y)));
+        // Turns about the vertical axis only: nothing here tilts.
+        public Vector3 forward => new Vector3(MathF.Sin(Yaw), 0, MathF.Cos(Yaw));
+        public Vector3 right => new Vector3(MathF.Cos(Yaw), 0, -MathF.Sin(Yaw));
+        private float Yaw => eulerAngles.y * MathF.PI / 180;
 
         public void Rotate(Vector3 eulers) => eulerAngles += eulers;
-
-        private static float Radians(float degrees) => degrees * MathF.PI / 180;
     }
 
     public struct Vector2
@@ -230,7 +228,6 @@ namespace UnityEngine
 
     public class WaitForEndOfFrame { }
 
-    [AttributeUsage(AttributeTargets.Field)]
     public class SerializeField : Attribute { }
 
     public class RequireComponent : Attribute
@@ -335,8 +332,7 @@ namespace UnityEngine.SceneManagement
 
     public struct LoadSceneParameters
     {
-        public LoadSceneMode loadSceneMode;
-        public LoadSceneParameters(LoadSceneMode mode) => loadSceneMode = mode;
+        public LoadSceneParameters(LoadSceneMode mode) { }
     }
 
     public struct Scene
