@@ -299,5 +299,6 @@ public static class Program
 
     private static FieldInfo Field(object target, string name) => target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 
-    private static void Set(object target, string name, object value) => Field(target, name).SetValue(target, value);
+    // Sets a serialized field, as a scene file does.
+    public static void Set(object target, string name, object value) => Field(target, name).SetValue(target, value);
 }

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.AI;
 using Xunit;
@@ -12,9 +11,6 @@ using Object = UnityEngine.Object;
 
 public class PlayTests : GameTest
 {
-    private static void Set(object target, string field, object value) =>
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
-
     [Fact]
     public void DayCycleTurnsUntilAutoRestartIsOff()
     {
@@ -26,8 +22,8 @@ public class PlayTests : GameTest
         connect.OnClientDay.AddListener(() => heard.Add("client day"));
         connect.OnServerNight.AddListener(() => heard.Add("server night"));
         connect.OnClientNight.AddListener(() => heard.Add("client night"));
-        Set(cycle, "_dayTime", 1f);
-        Set(cycle, "_nightTime", 1f);
+        Program.Set(cycle, "_dayTime", 1f);
+        Program.Set(cycle, "_nightTime", 1f);
 
         cycle.SrvStartCycle();
         Program.Wait(1.5f);
@@ -36,7 +32,7 @@ public class PlayTests : GameTest
         Assert.True(cycle.IsDay);
         Assert.Equal(new[] { "server day", "client day", "server night", "client night", "server day", "client day" }, heard);
 
-        Set(cycle, "_isAutoRestartCycle", false);
+        Program.Set(cycle, "_isAutoRestartCycle", false);
         Program.Wait(3);
         Assert.False(cycle.IsDay);
         Assert.Equal(6, heard.Count);
