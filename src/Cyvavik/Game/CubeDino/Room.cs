@@ -1,5 +1,4 @@
 using Mirror;
-using UnityEngine;
 using Scene = UnityEngine.SceneManagement.Scene;
 
 namespace Cyvavik.Game.CubeDino
