@@ -81,12 +81,13 @@ public class RoundClient : NetworkBehaviour
     
     public void SetPlayerGhost(bool isGhost)
     {
-        CmdSetPlayerGhost(isGhost, _player.netIdentity);
+        CmdSetPlayerGhost(isGhost, _player.netIdentity, NetworkClient.connection as NetworkConnectionToClient);
     }
 
     [Command(requiresAuthority = false)]
-    public void CmdSetPlayerGhost(bool isGhost, NetworkIdentity playerIdentity)
+    public void CmdSetPlayerGhost(bool isGhost, NetworkIdentity playerIdentity, NetworkConnectionToClient sender = null)
     {
+        if (playerIdentity.connectionToClient != sender) return;
         // Get player data
         var player = playerIdentity.GetComponent<Player>();
 
@@ -102,12 +103,13 @@ public class RoundClient : NetworkBehaviour
     
     public void SetPlayerReady(bool isReady)
     {
-        CmdSetPlayerReady(_player.GetComponent<NetworkIdentity>(), isReady);
+        CmdSetPlayerReady(_player.GetComponent<NetworkIdentity>(), isReady, NetworkClient.connection as NetworkConnectionToClient);
     }
     
     [Command(requiresAuthority = false)]
-    public void CmdSetPlayerReady(NetworkIdentity playerIdentity, bool isReady)
+    public void CmdSetPlayerReady(NetworkIdentity playerIdentity, bool isReady, NetworkConnectionToClient sender = null)
     {
+        if (playerIdentity.connectionToClient != sender) return;
         // Get player data
         var player = playerIdentity.GetComponent<Player>();
 

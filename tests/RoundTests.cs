@@ -62,8 +62,8 @@ public class RoundTests : GameTest
         Assert.True(client._player.IsReady && client._player.IsGhost);
 
         Player bob = PlayerOf(room, Join(room, "Bob"));
-        client.CmdSetPlayerReady(bob.netIdentity, true);
-        client.CmdSetPlayerGhost(true, bob.netIdentity);
+        client.CmdSetPlayerReady(bob.netIdentity, true, bob.netIdentity.connectionToClient);
+        client.CmdSetPlayerGhost(true, bob.netIdentity, bob.netIdentity.connectionToClient);
         Assert.Equal(new[] { "Ann ready True", "Ann ghost True", "Bob ready True", "Bob ghost True" }, heard.Distinct());
         Assert.True(bob.IsReady && bob.IsGhost);
         Assert.Equal("Ann", client._player.Name);

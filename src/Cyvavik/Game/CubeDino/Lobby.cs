@@ -27,12 +27,13 @@ namespace Cyvavik.Game.CubeDino
 
         public void Connect()
         {
-            CmdOpen(NetworkClient.connection.identity);
+            CmdOpen(NetworkClient.connection.identity, NetworkClient.connection as NetworkConnectionToClient);
         }
 
         [Command(requiresAuthority = false)] 
-        private void CmdOpen(NetworkIdentity networkIdentity)
+        private void CmdOpen(NetworkIdentity networkIdentity, NetworkConnectionToClient sender = null)
         {
+            if (networkIdentity.connectionToClient != sender) return;
             SrvOpen(networkIdentity);
         }
 
@@ -51,12 +52,13 @@ namespace Cyvavik.Game.CubeDino
 
         public void Connect(string code)
         {
-            CmdOpen(NetworkClient.connection.identity, code);
+            CmdOpen(NetworkClient.connection.identity, code, NetworkClient.connection as NetworkConnectionToClient);
         }
 
         [Command(requiresAuthority = false)]
-        private void CmdOpen(NetworkIdentity networkIdentity, string code)
+        private void CmdOpen(NetworkIdentity networkIdentity, string code, NetworkConnectionToClient sender = null)
         {
+            if (networkIdentity.connectionToClient != sender) return;
             SrvOpen(networkIdentity, code);
         }
 
@@ -76,12 +78,13 @@ namespace Cyvavik.Game.CubeDino
 
         public void Create(bool isPrivate)
         {
-            CmdCreate(NetworkClient.connection.identity, isPrivate);
+            CmdCreate(NetworkClient.connection.identity, isPrivate, NetworkClient.connection as NetworkConnectionToClient);
         }
 
         [Command(requiresAuthority = false)]
-        private void CmdCreate(NetworkIdentity networkIdentity, bool isPrivate)
+        private void CmdCreate(NetworkIdentity networkIdentity, bool isPrivate, NetworkConnectionToClient sender = null)
         {
+            if (networkIdentity.connectionToClient != sender) return;
             SrvCreate(networkIdentity, isPrivate);
         }
 
