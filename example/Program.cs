@@ -171,7 +171,7 @@ public static class Program
             case "sound": player.GetComponent<SoundPlayer>().Play(_clip); break;
             case "save":
                 JSONController.Save(Local.GetComponent<Profile>(), "Profile");
-                Console.WriteLine("saved to " + Application.dataPath + "/Profile.json");
+                Console.WriteLine("saved to " + Application.persistentDataPath + "/Profile.json");
                 break;
             case "load":
                 Profile profile = Local.GetComponent<Profile>();

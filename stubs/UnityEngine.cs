@@ -164,7 +164,7 @@ namespace UnityEngine
 
     public static class Application
     {
-        public static string dataPath { get; set; } = Path.GetFullPath("Assets");
+        public static string persistentDataPath { get; set; } = Path.GetFullPath("Assets");
     }
 
     public static class JsonUtility

@@ -172,22 +172,22 @@ public class PlayTests : GameTest
     [Fact]
     public void ProfileSavesAndLoadsAndAMissingOrCorruptFileIsRewritten()
     {
-        Application.dataPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
         Profile profile = Program.Local.GetComponent<Profile>();
         profile.Id = 7;
         JSONController.Save(profile, "Profile");
-        Assert.Equal("{\"_name\":\"Ann\",\"_id\":7}", File.ReadAllText(Application.dataPath + "/Profile.json"));
+        Assert.Equal("{\"_name\":\"Ann\",\"_id\":7}", File.ReadAllText(Application.persistentDataPath + "/Profile.json"));
         profile.Name = "Bob";
         JSONController.Load(ref profile, "Profile");
         Assert.Equal("Ann", profile.Name);
         Assert.Equal(7, profile.Id);
 
-        File.WriteAllText(Application.dataPath + "/Bad.json", "{\"_id\":");
+        File.WriteAllText(Application.persistentDataPath + "/Bad.json", "{\"_id\":");
         foreach (string name in new[] { "Missing", "Bad" })
         {
             JSONController.Load(ref profile, name);
             Assert.Equal(7, profile.Id);
-            Assert.Equal("{\"_name\":\"Ann\",\"_id\":7}", File.ReadAllText(Application.dataPath + "/" + name + ".json"));
+            Assert.Equal("{\"_name\":\"Ann\",\"_id\":7}", File.ReadAllText(Application.persistentDataPath + "/" + name + ".json"));
         }
     }
 }

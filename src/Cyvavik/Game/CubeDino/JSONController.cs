@@ -7,15 +7,15 @@ namespace Cyvavik.Game.CubeDino
     {
         public static void Save(object item, string name)
         {
-            Directory.CreateDirectory(Application.dataPath);
-            File.WriteAllText(Application.dataPath + "/" + name + ".json", ToJson(item));
+            Directory.CreateDirectory(Application.persistentDataPath);
+            File.WriteAllText(Application.persistentDataPath + "/" + name + ".json", ToJson(item));
         }
         public static void Load<T>(ref T item, string name)
         {
             try
             {
                 object t = item;
-                string s = File.ReadAllText(Application.dataPath + "/" + name + ".json");
+                string s = File.ReadAllText(Application.persistentDataPath + "/" + name + ".json");
                 FromJson(ref t, s);
                 item = (T)t;
             }
